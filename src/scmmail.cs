@@ -292,9 +292,10 @@ namespace SCMMail
                         for (int i = 0; i < localFileArray.Length; i++)
                         {
                             // Entries are trimmed here and when they are attached, because spaces
-                            // from the separators can remain around a parsed path.
-                            FileInfo fi = new System.IO.FileInfo(localFileArray[i].Trim());
-                            if (!fi.Exists)
+                            // from the separators can remain around a parsed path. An entry left
+                            // empty because the list could not be split counts as missing.
+                            FileInfo fi = localFileArray[i] == null ? null : new System.IO.FileInfo(localFileArray[i].Trim());
+                            if (fi == null || !fi.Exists)
                             {
                                 flag = false;
                             }
