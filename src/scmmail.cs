@@ -122,7 +122,7 @@ namespace SCMMail
                         FileInfo fi = new System.IO.FileInfo(localFile);
                         if(fi.Exists)
                         {
-                            Microsoft.Office.Interop.Outlook.Application outlookObj = new Microsoft.Office.Interop.Outlook.ApplicationClass();;
+                            Microsoft.Office.Interop.Outlook.Application outlookObj = new Microsoft.Office.Interop.Outlook.ApplicationClass();
                             MailItem mailItem = (MailItem)outlookObj.CreateItem(OlItemType.olMailItem);
                             //Create the body of the message.
                             mailItem.Body = " ";
@@ -130,7 +130,7 @@ namespace SCMMail
                             mailItem.Subject = "";
                             //Specifying the attchment details
                             //Setting the position of the attachment in the body of message.
-                            int position = (int)mailItem.Body.Length + 1;
+                            int position = mailItem.Body.Length + 1;
                             // olByValue copies the file's contents into the message, so the draft
                             // doesn't depend on the working-directory file afterwards.
                             int attachType = (int)OlAttachmentType.olByValue;
@@ -306,7 +306,7 @@ namespace SCMMail
                         }
                         else
                         {
-                            Microsoft.Office.Interop.Outlook.Application outlookObj = new Microsoft.Office.Interop.Outlook.ApplicationClass();;
+                            Microsoft.Office.Interop.Outlook.Application outlookObj = new Microsoft.Office.Interop.Outlook.ApplicationClass();
                             MailItem mailItem = (MailItem)outlookObj.CreateItem(OlItemType.olMailItem);
                             //Create the body of the message.
                             mailItem.Body = " ";
@@ -314,7 +314,7 @@ namespace SCMMail
                             mailItem.Subject = "";
                             //Specifying the attchment details
                             //Setting the position of the attachment in the body of message.
-                            int position = (int)mailItem.Body.Length + 1;
+                            int position = mailItem.Body.Length + 1;
                             int attachType = (int)OlAttachmentType.olByValue;
                             //Adding the attachment to the collection of attachment of mailItem object
                             for (int i = 0; i < localFileArray.Length; i++)
