@@ -219,15 +219,15 @@ namespace SCMMail
                                     {
                                         Logger.WriteLine(index.ToString());
                                         Logger.WriteLine(files);
-                                        String aux = files.Substring(index);
-                                        Logger.WriteLine(aux);
+                                        String fileWithExtra = files.Substring(index);
+                                        Logger.WriteLine(fileWithExtra);
                                         // The name after the last backslash becomes the
                                         // attachment's display name. For "\\srv\dir\a.txt" that
                                         // gives "a.txt".
-                                        String aux2 = aux.Substring(aux.LastIndexOf('\\') + 1);
-                                        Logger.WriteLine(aux2);
-                                        localFileArray[i] = aux;
-                                        serverFileArray[i] = aux2;
+                                        String fileShort = fileWithExtra.Substring(fileWithExtra.LastIndexOf('\\') + 1);
+                                        Logger.WriteLine(fileShort);
+                                        localFileArray[i] = fileWithExtra;
+                                        serverFileArray[i] = fileShort;
                                         i++;
                                         // When the index is 2 or less, no separator and earlier
                                         // entry can come before it, and index - 2 would not give a
@@ -260,10 +260,10 @@ namespace SCMMail
                                     int i = 0;
                                     while (index > -1)
                                     {
-                                        String aux = files.Substring(index - 1);
-                                        String aux2 = aux.Substring(aux.LastIndexOf('\\') + 1);
-                                        localFileArray[i] = aux;
-                                        serverFileArray[i] = aux2;
+                                        String fileWithExtra = files.Substring(index - 1);
+                                        String fileShort = fileWithExtra.Substring(fileWithExtra.LastIndexOf('\\') + 1);
+                                        localFileArray[i] = fileWithExtra;
+                                        serverFileArray[i] = fileShort;
                                         i++;
                                         // The guard keeps index - 3 from going negative; a colon
                                         // at index 2 or lower is treated as the first entry.
@@ -288,7 +288,7 @@ namespace SCMMail
                                 }
                             }
                         }
-                        bool flag = true;
+                        bool allFilesExist = true;
                         for (int i = 0; i < localFileArray.Length; i++)
                         {
                             // Entries are trimmed here and when they are attached, because spaces
@@ -297,10 +297,10 @@ namespace SCMMail
                             FileInfo fi = localFileArray[i] == null ? null : new System.IO.FileInfo(localFileArray[i].Trim());
                             if (fi == null || !fi.Exists)
                             {
-                                flag = false;
+                                allFilesExist = false;
                             }
                         }
-                        if (!flag)
+                        if (!allFilesExist)
                         {
                             MessageBox.Show("At least one of the files is not in your working directory.", "SCMMail");
                         }
