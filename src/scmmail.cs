@@ -12,8 +12,7 @@ namespace SCMMail
     public class Logger
     {
         // Install the path to the file handled by the StreamWriter Class
-        public static void
-        SetPath(string path)
+        public static void SetPath(string path)
         {
             // The separator is added so the file name is appended as a child of the directory, not
             // joined onto its last name.
