@@ -293,8 +293,7 @@ namespace SCMMail
                             // Entries are trimmed here and when they are attached, because spaces
                             // from the separators can remain around a parsed path. An entry left
                             // empty because the list could not be split counts as missing.
-                            FileInfo fi = localFileArray[i] == null ? null : new System.IO.FileInfo(localFileArray[i].Trim());
-                            if (fi == null || !fi.Exists)
+                            if (localFileArray[i] == null || !new System.IO.FileInfo(localFileArray[i].Trim()).Exists)
                             {
                                 allFilesExist = false;
                             }
